@@ -99,7 +99,7 @@ namespace NotifyForUplader
             }
             notify.Visible = false;
         }
-        private void swapexe()
+        public static void swapexe()
         {
             string l_pAppFileName = "Uploader.exe";
             bool l_bAppFileName = File.Exists(l_pAppFileName);

@@ -115,6 +115,15 @@ static void write_string(FILE *json, const char *name, const char *value)
     fputc('"', json);
 }
 
+/* Opens one entry of an answer's array with its folder and file, after a comma unless it is the first. */
+static void start_entry(FILE *json, int first, const char *dir, const char *file)
+{
+    fputs(first ? "{" : ",{", json);
+    write_string(json, "DirectoryIdentifier", dir);
+    fputc(',', json);
+    write_string(json, "FileIdentifier", file);
+}
+
 int SetProjectIdentifier(const char *inString, int inStringLength)
 {
     free(project);
@@ -158,10 +167,7 @@ static void list_files(FILE *json, const char *top, const char *dir, char ***see
         } else {
             *seen = realloc(*seen, (*seenCount + 1) * sizeof(char *));
             (*seen)[(*seenCount)++] = key;
-            fputs(*seenCount > 1 ? ",{" : "{", json);
-            write_string(json, "DirectoryIdentifier", dir);
-            fputc(',', json);
-            write_string(json, "FileIdentifier", entry->d_name);
+            start_entry(json, *seenCount == 1, dir, entry->d_name);
             fprintf(json, ",\"FileSize\":%lld}", (long long)st.st_size);
         }
         free(file);
@@ -176,14 +182,16 @@ int ListUpdatedFileRequest(char **outResponseEntriesJSON, int *ioResponseEntries
     size_t size;
     release *list;
     int count = releases(&folder, &list), seenCount = 0;
+    long versionSet;
     FILE *stream;
     if (count < 0) {
         free_releases(folder, list, count);
         return answer(outResponseEntriesJSON, ioResponseEntriesJSONLength, "", 404);
     }
+    versionSet = number(version);
     stream = open_memstream(&json, &size);
     fputc('[', stream);
-    for (int r = 0; r < count && list[r].number > number(version); r++) {
+    for (int r = 0; r < count && list[r].number > versionSet; r++) {
         char *releaseFolder = path(folder, list[r].name);
         list_files(stream, releaseFolder, "", &seen, &seenCount);
         free(releaseFolder);
@@ -259,10 +267,7 @@ int DownloadUpdatedFileRequest(const char *inRequestEntriesJSON, int inRequestEn
             p += 4;
         } else if (*p++ == '}') {
             char *temporary = download(folder, list, count, dir, file);
-            fputs(entries++ ? ",{" : "{", stream);
-            write_string(stream, "DirectoryIdentifier", dir);
-            fputc(',', stream);
-            write_string(stream, "FileIdentifier", file);
+            start_entry(stream, !entries++, dir, file);
             if (temporary) {
                 fputc(',', stream);
                 write_string(stream, "TemporaryFile", temporary);

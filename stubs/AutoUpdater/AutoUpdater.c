@@ -206,23 +206,30 @@ int ListUpdatedFileRequest(char **outResponseEntriesJSON, int *ioResponseEntries
     return 200;
 }
 
-/* Copies the newest release's copy of dir/file to a new temporary file; NULL when no release holds it. */
+/* Copies the newest release's copy of dir/file to a new temporary file; NULL when no release holds it
+ * or the copy fails. */
 static char *download(const char *folder, release *list, int count, const char *dir, const char *file)
 {
     const char *tmp = getenv("TMPDIR");
     char *name = path(dir, file), *temporary = NULL, buffer[65536];
-    for (int r = 0; r < count && !temporary; r++) {
+    int found = 0;
+    for (int r = 0; r < count && !found; r++) {
         char *releaseFolder = path(folder, list[r].name), *source = path(releaseFolder, name);
         struct stat st;
-        if (!stat(source, &st) && S_ISREG(st.st_mode)) {
-            int in = open(source, O_RDONLY), out;
-            ssize_t n;
-            if (asprintf(&temporary, "%s/AutoUpdater.XXXXXX", tmp && *tmp ? tmp : "/tmp") >= 0 &&
-                (out = mkstemp(temporary)) >= 0) {
-                while ((n = read(in, buffer, sizeof buffer)) > 0) n = write(out, buffer, n);
+        if ((found = !stat(source, &st) && S_ISREG(st.st_mode))) {
+            int in = open(source, O_RDONLY), out = -1;
+            ssize_t n = -1;
+            if (asprintf(&temporary, "%s/AutoUpdater.XXXXXX", tmp && *tmp ? tmp : "/tmp") < 0) temporary = NULL;
+            else if ((out = mkstemp(temporary)) >= 0) {
+                while ((n = read(in, buffer, sizeof buffer)) > 0 && write(out, buffer, n) == n) {}
                 close(out);
             }
             close(in);
+            if (n != 0 && temporary) {
+                if (out >= 0) unlink(temporary);
+                free(temporary);
+                temporary = NULL;
+            }
         }
         free(source);
         free(releaseFolder);

@@ -26,6 +26,14 @@ namespace Tests
                 Assert.True(NotifyForUplader.AutoUploader.CheckVersionCode("App", "1.0.1", ref newVersion));
                 Assert.Equal("1.1.0", newVersion);
             }
+
+            // Versions are compared part by part, not as their digits joined.
+            using (new UpdateServer().With("App/1.9.9/app.txt", "old").With("App/2.0/app.txt", "new"))
+            {
+                string newVersion = string.Empty;
+                Assert.True(NotifyForUplader.AutoUploader.CheckVersionCode("App", "1.9.9", ref newVersion));
+                Assert.Equal("2.0", newVersion);
+            }
         }
 
         [Fact]

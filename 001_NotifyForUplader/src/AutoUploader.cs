@@ -29,13 +29,19 @@ namespace NotifyForUplader
                 int l_eRV = GetCurrentVersionRequest(ref l_pVersionCode, ref l_ioVersionCodeLength);
                 if (l_eRV == 200)
                 {
-                    int l_iProjectVersionCode = Convert.ToInt32(l_pProjectVersionCode.Replace(".", ""));
+                    string[] l_aProjectVersionCode = l_pProjectVersionCode.Split('.');
 
                     App_New_Version = l_pVersionCode;
-                    int l_iVersionCode = Convert.ToInt32(l_pVersionCode.Replace(".", ""));
-                    if (l_iVersionCode > l_iProjectVersionCode)
+                    string[] l_aVersionCode = l_pVersionCode.Split('.');
+                    for (int i = 0; i < Math.Max(l_aProjectVersionCode.Length, l_aVersionCode.Length); i++)
                     {
-                        l_bReturn = true;
+                        int l_iProjectVersionCode = i < l_aProjectVersionCode.Length ? Convert.ToInt32(l_aProjectVersionCode[i]) : 0;
+                        int l_iVersionCode = i < l_aVersionCode.Length ? Convert.ToInt32(l_aVersionCode[i]) : 0;
+                        if (l_iVersionCode != l_iProjectVersionCode)
+                        {
+                            l_bReturn = l_iVersionCode > l_iProjectVersionCode;
+                            break;
+                        }
                     }
                 }
             }

@@ -95,7 +95,11 @@ namespace NotifyForUplader
                 {
                     Verb = "runas"
                 };
-                Process.Start(info);
+                try
+                {
+                    Process.Start(info);
+                }
+                catch { }
             }
             notify.Visible = false;
         }
@@ -117,7 +121,11 @@ namespace NotifyForUplader
                     if (File.Exists("UploaderOld.exe"))
                         File.Delete("UploaderOld.exe");
                 }
-                catch { }
+                catch
+                {
+                    if (!File.Exists(l_pAppFileName) && File.Exists("UploaderOld.exe"))
+                        File.Move("UploaderOld.exe", l_pAppFileName);
+                }
             }
         }
 

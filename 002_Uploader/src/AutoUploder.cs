@@ -84,12 +84,19 @@ namespace Uploader
                 int statusCode = GetCurrentVersionRequest(ref outputVersionCode, ref outputIoVersionCodeLength);
                 if (statusCode == 200)
                 {
-                    int localVCode = Convert.ToInt32(l_pProjectVersionCode.Replace(".", ""));
-                    int internetVCode = Convert.ToInt32(outputVersionCode.Replace(".", ""));
+                    string[] localParts = l_pProjectVersionCode.Split('.');
+                    string[] internetParts = outputVersionCode.Split('.');
 
-                    if (internetVCode > localVCode)
+                    for (int i = 0; i < Math.Max(localParts.Length, internetParts.Length); i++)
                     {
-                        res = true;
+                        int localVCode = i < localParts.Length ? Convert.ToInt32(localParts[i]) : 0;
+                        int internetVCode = i < internetParts.Length ? Convert.ToInt32(internetParts[i]) : 0;
+
+                        if (internetVCode != localVCode)
+                        {
+                            res = internetVCode > localVCode;
+                            break;
+                        }
                     }
                 }
             }

@@ -16,7 +16,7 @@
 #include <sys/stat.h>
 #include <unistd.h>
 
-typedef struct { char *name; long number; } release;
+typedef struct { char *name; } release;
 
 static char *project, *version;
 
@@ -56,21 +56,23 @@ static int dots(const char *name)
     return !strcmp(name, ".") || !strcmp(name, "..");
 }
 
-/* A version as the callers compare it: dots removed, as an integer. */
-static long number(const char *versionCode)
+/* Compares two versions as the callers do, part by part, a missing part counting as 0. */
+static int compare(const char *a, const char *b)
 {
-    char digits[64];
-    int n = 0;
-    for (; *versionCode && n < 63; versionCode++)
-        if (*versionCode != '.') digits[n++] = *versionCode;
-    digits[n] = 0;
-    return atol(digits);
+    while (*a || *b) {
+        long x = atol(a), y = atol(b);
+        if (x != y) return (x > y) - (x < y);
+        a += strcspn(a, ".");
+        b += strcspn(b, ".");
+        if (*a) a++;
+        if (*b) b++;
+    }
+    return 0;
 }
 
 static int newest_first(const void *a, const void *b)
 {
-    long x = ((const release *)a)->number, y = ((const release *)b)->number;
-    return (y > x) - (y < x);
+    return compare(((const release *)b)->name, ((const release *)a)->name);
 }
 
 /* The project's release folders, newest first; -1 when the server folder or the project is missing. */
@@ -88,8 +90,7 @@ static int releases(char **folder, release **list)
         char *releaseFolder = path(*folder, entry->d_name);
         if (!dots(entry->d_name) && !stat(releaseFolder, &st) && S_ISDIR(st.st_mode)) {
             *list = realloc(*list, (count + 1) * sizeof(release));
-            (*list)[count].name = strdup(entry->d_name);
-            (*list)[count++].number = number(entry->d_name);
+            (*list)[count++].name = strdup(entry->d_name);
         }
         free(releaseFolder);
     }
@@ -182,16 +183,14 @@ int ListUpdatedFileRequest(char **outResponseEntriesJSON, int *ioResponseEntries
     size_t size;
     release *list;
     int count = releases(&folder, &list), seenCount = 0;
-    long versionSet;
     FILE *stream;
     if (count < 0) {
         free_releases(folder, list, count);
         return answer(outResponseEntriesJSON, ioResponseEntriesJSONLength, "", 404);
     }
-    versionSet = number(version);
     stream = open_memstream(&json, &size);
     fputc('[', stream);
-    for (int r = 0; r < count && list[r].number > versionSet; r++) {
+    for (int r = 0; r < count && compare(list[r].name, version) > 0; r++) {
         char *releaseFolder = path(folder, list[r].name);
         list_files(stream, releaseFolder, "", &seen, &seenCount);
         free(releaseFolder);

@@ -58,7 +58,7 @@ namespace Uploader
 
             if (App.App_Identifier.Length > 0 && App.App_VersionCode.Length > 0)
             {
-                List<UploadFile> updateFiles = await Task.Run(() => AutoUploder.UpdatedFiles(App.App_Identifier, App.App_VersionCode));
+                List<UploadFile> updateFiles = await Task.Run(() => AutoUploader.UpdatedFiles(App.App_Identifier, App.App_VersionCode));
 
                 if (updateFiles.Count > 0)
                 {
@@ -102,7 +102,7 @@ namespace Uploader
                 {
                     model.Status = 2;
                     await Task.Delay(250);
-                    bool status = await Task.Run(() => AutoUploder.DownloadFile(App.App_Identifier, App.App_VersionCode, model));
+                    bool status = await Task.Run(() => AutoUploader.DownloadFile(App.App_Identifier, App.App_VersionCode, model));
 
                     if (status)
                     {

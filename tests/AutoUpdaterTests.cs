@@ -52,12 +52,12 @@ namespace Tests
         {
             using (Releases())
             {
-                var files = Uploader.AutoUploder.UpdatedFiles("App", "1.0.0")
+                var files = Uploader.AutoUploader.UpdatedFiles("App", "1.0.0")
                     .OrderBy(f => f.FileIdentifier)
                     .Select(f => f.DirectoryIdentifier + "|" + f.FileIdentifier + "|" + f.FileSize);
 
                 Assert.Equal(new[] { "|app.txt|6", "|readme.txt|7", "lang|tr.txt|7" }, files);
-                Assert.Empty(Uploader.AutoUploder.UpdatedFiles("App", "1.1.0"));
+                Assert.Empty(Uploader.AutoUploader.UpdatedFiles("App", "1.1.0"));
             }
         }
 
@@ -67,11 +67,11 @@ namespace Tests
             using (Releases())
             {
                 var model = new Uploader.Models.Model { File = new Uploader.UploadFile { DirectoryIdentifier = "lang", FileIdentifier = "tr.txt" } };
-                Assert.True(Uploader.AutoUploder.DownloadFile("App", "1.0.0", model));
+                Assert.True(Uploader.AutoUploader.DownloadFile("App", "1.0.0", model));
                 Assert.Equal("merhaba", File.ReadAllText(model.DownloadFile.TemporaryFile));
 
                 var missing = new Uploader.Models.Model { File = new Uploader.UploadFile { DirectoryIdentifier = "", FileIdentifier = "tr.txt" } };
-                Assert.False(Uploader.AutoUploder.DownloadFile("App", "1.0.0", missing));
+                Assert.False(Uploader.AutoUploader.DownloadFile("App", "1.0.0", missing));
                 Assert.Equal(404, missing.DownloadFile.StatusCode);
             }
         }

@@ -41,7 +41,7 @@ namespace Uploader
         #endregion
     }
 
-    public class AutoUploder
+    public class AutoUploader
     {
         #region Variables
 

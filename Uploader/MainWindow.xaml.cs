@@ -30,7 +30,7 @@ namespace Uploader
 
             Loaded += (sender, e) => getUploadFiles();
 
-            Methods.goToRightBotton(this);
+            Methods.goToRightBottom(this);
         }
 
         #endregion

@@ -24,7 +24,7 @@ namespace Uploader
             model = (T)boxedModel;
         }
 
-        public static void goToRightBotton(Window window)
+        public static void goToRightBottom(Window window)
         {
             Rect workArea = SystemParameters.WorkArea;
 

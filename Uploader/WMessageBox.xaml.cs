@@ -16,7 +16,7 @@ namespace Uploader
         {
             InitializeComponent();
 
-            Methods.goToRightBotton(this);
+            Methods.goToRightBottom(this);
         }
 
         #endregion

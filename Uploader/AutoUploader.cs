@@ -131,7 +131,7 @@ namespace Uploader
                         for (int x = 0; x < array.Count; x++)
                         {
                             var file = new UploadFile();
-                            Methods.convertModelClassToJObject<UploadFile>(ref file, array[x].ToObject<JObject>());
+                            Methods.convertJObjectToModelClass<UploadFile>(ref file, array[x].ToObject<JObject>());
                             list.Add(file);
                         }
                     }
@@ -176,7 +176,7 @@ namespace Uploader
                     if (array.Count > 0)
                     {
                         ResponseFile responseFile = new ResponseFile();
-                        Methods.convertModelClassToJObject<ResponseFile>(ref responseFile, array[0].ToObject<JObject>());
+                        Methods.convertJObjectToModelClass<ResponseFile>(ref responseFile, array[0].ToObject<JObject>());
                         model.DownloadFile = responseFile;
 
                         if (responseFile.StatusCode == 200)

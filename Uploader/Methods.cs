@@ -8,20 +8,16 @@ namespace Uploader
     {
         #region Static Methods
 
-        public static void convertModelClassToJObject<T>(ref T model, JObject jObject)
+        public static void convertJObjectToModelClass<T>(ref T model, JObject jObject)
         {
-            object boxedModel = model;
-
             foreach (PropertyInfo property in typeof(T).GetProperties())
             {
                 JToken token;
                 if (property.CanWrite && jObject.TryGetValue(property.Name, out token))
                 {
-                    property.SetValue(boxedModel, token.ToObject(property.PropertyType));
+                    property.SetValue(model, token.ToObject(property.PropertyType));
                 }
             }
-
-            model = (T)boxedModel;
         }
 
         public static void goToRightBottom(Window window)

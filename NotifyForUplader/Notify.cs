@@ -34,8 +34,7 @@ namespace NotifyForUplader
 
         public void Show()
         {
-            bool l_bNotify = AutoUploader.CheckVersionCode(App_Identifier, App_VersionCode, ref App_New_VersionCode);
-            if (l_bNotify)
+            if (AutoUploader.CheckVersionCode(App_Identifier, App_VersionCode, ref App_New_VersionCode))
             {
                 notify = new NotifyIcon();
                 notify.Visible = true;
@@ -106,10 +105,8 @@ namespace NotifyForUplader
         public static void swapexe()
         {
             string l_pAppFileName = "Uploader.exe";
-            bool l_bAppFileName = File.Exists(l_pAppFileName);
             string l_pSelfUpdateFileName = "UploaderNew.exe";
-            bool l_bSelfUpdateFileName = File.Exists(l_pSelfUpdateFileName);
-            if (l_bAppFileName && l_bSelfUpdateFileName)
+            if (File.Exists(l_pAppFileName) && File.Exists(l_pSelfUpdateFileName))
             {
                 try
                 {
